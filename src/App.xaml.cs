@@ -1,0 +1,6 @@
+namespace Telnet2
+{
+    public partial class App : System.Windows.Application
+    {
+    }
+}
