@@ -130,11 +130,12 @@ namespace Telnet2
                 // The listener gets the plain or SSL stream so it reads through the same layer the
                 // writer uses.
                 listeningThread = new Thread(ServerListener);
-                listeningThread.Start(stream);
 
-                // This is set after the listener starts, so a read error before this point sees a
-                // state other than Stopped.
+                // This is set before the listener starts, so a read error at any time after the
+                // connection sees Running and reaches Disconnect.
                 state = RunningState.Running;
+
+                listeningThread.Start(stream);
 
                 this.Dispatcher.Invoke(new Action(() =>
                 {
@@ -180,11 +181,10 @@ namespace Telnet2
                 StreamReader reader = new StreamReader((Stream)stream);
                 string str = "";
 
-                // ReadLine returns null at end of stream; that null is still written once as an
-                // empty server line before the loop exits.
-                while (str != null)
+                // ReadLine returns null at end of stream, which ends the loop without writing a
+                // line.
+                while ((str = reader.ReadLine()) != null)
                 {
-                    str = reader.ReadLine();
                     WriteLine(str, MessageType.Server);
                 }
 
