@@ -127,14 +127,13 @@ namespace Telnet2
                 writer = new StreamWriter(stream);
                 writer.AutoFlush = true;
 
-                // The listener gets the plain or SSL stream so it reads through the same layer the
-                // writer uses.
-                listeningThread = new Thread(ServerListener);
-
                 // This is set before the listener starts, so a read error at any time after the
                 // connection sees Running and reaches Disconnect.
                 state = RunningState.Running;
 
+                // The listener gets the plain or SSL stream so it reads through the same layer the
+                // writer uses.
+                listeningThread = new Thread(ServerListener);
                 listeningThread.Start(stream);
 
                 this.Dispatcher.Invoke(new Action(() =>
