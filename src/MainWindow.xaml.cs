@@ -46,9 +46,9 @@ namespace Telnet2
 
         void item_CloseButtonClicked(object sender, EventArgs e)
         {
-            // This moves the selection to the previous tab first, so removing the selected tab
-            // does not land the selection on the "+" tab.
-            if (tabHandler.SelectedIndex > 0)
+            // When the selected tab is closed, this moves the selection to the previous tab first,
+            // so removing it does not land the selection on the "+" tab.
+            if (tabHandler.SelectedItem == sender && tabHandler.SelectedIndex > 0)
             {
                 tabHandler.SelectedIndex -= 1;
             }

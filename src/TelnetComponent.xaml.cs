@@ -81,8 +81,10 @@ namespace Telnet2
                 WriteLine("Attempting connection...");
 
                 // The TcpClient constructor blocks while it resolves and connects, so that work
-                // runs off the UI thread.
+                // runs off the UI thread. As a background thread it ends with the window instead of
+                // keeping the process alive.
                 Thread thread = new Thread(ConnectToServer);
+                thread.IsBackground = true;
                 thread.Start();
             }
         }
@@ -131,11 +133,6 @@ namespace Telnet2
                 // connection sees Running and reaches Disconnect.
                 state = RunningState.Running;
 
-                // The listener gets the plain or SSL stream so it reads through the same layer the
-                // writer uses.
-                listeningThread = new Thread(ServerListener);
-                listeningThread.Start(stream);
-
                 this.Dispatcher.Invoke(new Action(() =>
                 {
                     connectButton.Content = "Disconnect";
@@ -156,9 +153,22 @@ namespace Telnet2
                             ConnectionMadeToServer(this, new ConnectionMadeToServerEventArgs(server));
                         }
                     }));
+
+                // The listener starts last, so a Disconnect it runs comes after the connected state
+                // is shown. It gets the plain or SSL stream so it reads through the same layer the
+                // writer uses.
+                listeningThread = new Thread(ServerListener);
+                listeningThread.IsBackground = true;
+                listeningThread.Start(stream);
             }
             catch
             {
+                // A failed SSL handshake leaves the TCP connection open, so it is closed here.
+                if (client != null)
+                {
+                    client.Close();
+                }
+
                 WriteLine("Unable to connect.");
 
                 this.Dispatcher.Invoke(new Action(() =>
@@ -258,10 +268,19 @@ namespace Telnet2
         {
             // Send is only enabled while connected; the writer's AutoFlush pushes the line out
             // immediately.
-            writer.WriteLine(inputBox.Text);
-            WriteLine(inputBox.Text, MessageType.User);
+            try
+            {
+                writer.WriteLine(inputBox.Text);
+                WriteLine(inputBox.Text, MessageType.User);
 
-            inputBox.Text = "";
+                inputBox.Text = "";
+            }
+            catch (Exception ex)
+            {
+                // A connection that broke before the listener noticed makes the write throw; the
+                // line stays in the input box and the error is shown.
+                WriteLine(ex.Message, MessageType.Error);
+            }
         }
 
         /// <summary>
