@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Windows;
@@ -63,7 +64,7 @@ namespace Telnet2
 
                 // TryParse rejects empty or non-numeric text; 0 and anything over 65535 are
                 // rejected as out of range.
-                if (!int.TryParse(portBox.Text, out port) || port < 1 || port > 65535)
+                if (!int.TryParse(portBox.Text, out port) || port < 1 || port > IPEndPoint.MaxPort)
                 {
                     MessageBox.Show("Port must be a number between 1 and 65535.", "Error");
                     return;
